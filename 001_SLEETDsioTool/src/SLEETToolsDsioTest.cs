@@ -175,14 +175,14 @@ namespace SLEET.DsioTool
             }
             catch (Exception ex)
             {
-                res = SLEETErrorCodes.SLEET_ERR_ARGUMENT;
+                totalRes = SLEETErrorCodes.SLEET_ERR_ARGUMENT;
                 _log.Info(ex);
                 _telemetryClient.TrackException(ex);
             }
 
-            // Returns the last command's result, not totalRes, so a failure from the first command
-            // alone is only in the report.
-            return res;
+            // Returns the first failure, as the report does, or SLEET_ERR_ARGUMENT when the report
+            // can't be written.
+            return totalRes;
         }
     }
 }
