@@ -38,6 +38,16 @@ namespace ToolboxOne.Tests
         }
 
         [Fact]
+        public void ZeroBaseReading_FailsTheLimits()
+        {
+            var run = new ToolRun();
+            run.Write("device.csv", run.Read("device.csv").Replace("ShortMv,0,100,120,150", "ShortMv,0,100,0,150"));
+            RunRefCap(run);
+            Assert.Equal((int)SLEETErrorCodes.ErrorCapacitanceTestFailed, run.ExitCode);
+            Assert.Contains("Capacitance (pF), 65535, 152", run.Read("report.csv"));
+        }
+
+        [Fact]
         public void DeviceWithoutAnAyalonsReadings_FailsWithoutReport()
         {
             var run = new ToolRun();

@@ -53,7 +53,10 @@ namespace SLEET.RefCapacitorTestTool
                 double num = Math.Pow((val2 / (double)val1), 2);
                 double denom1 = Math.Pow(2 * Math.PI * mParams.FrequencyKhz * 1000, 2);
                 double denom2 = denom1 * Math.Pow(mParams.RefResistorKohm * 1000, 2) - denom1 * Math.Pow(mParams.TestResistorKohm * 1000, 2) * num;
-                return (ushort)(Math.Sqrt((num - 1) / denom2) * 1e12);
+                // A zero base reading, or a ratio that leaves denom2 zero or negative, gives NaN or
+                // infinity; it is reported as the largest value so that it fails the limits.
+                double capacitance = Math.Sqrt((num - 1) / denom2) * 1e12;
+                return capacitance <= ushort.MaxValue ? (ushort)capacitance : ushort.MaxValue;
             }
             catch (DivideByZeroException ex)
             {
