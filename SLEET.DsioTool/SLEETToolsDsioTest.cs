@@ -47,24 +47,24 @@ namespace SLEET.DsioTool
 
                 // A topology with no mapping rows gives zero here and the division below throws,
                 // which is reported as SLEET_ERR_ARGUMENT.
-                var numberOfAnyailons = sensorTopology.dsioMapping.Select(x => x.AyalonID).Distinct().Count();
+                var numberOfAyalons = sensorTopology.dsioMapping.Select(x => x.AyalonID).Distinct().Count();
                 // Integer division, e.g. 10 rows over 3 ayalons gives 3 lines each, so uneven
                 // topologies are truncated.
                 _numberOfSsiLinesPerAyalon = sensorTopology.dsioMapping.Select(x => x.AyalonID)
-                        .Count() / numberOfAnyailons;
+                        .Count() / numberOfAyalons;
                 _aySsiLinesMapping = new int[sensorTopology.ayalonsList.Count * _numberOfSsiLinesPerAyalon];
 
-                int numberOfAyalonPerInit = 0;
-                for (int aLndx = 0; aLndx < sensorTopology.ayalonsList.Count; aLndx++)
+                int mappingOffset = 0;
+                for (int ayalonIndex = 0; ayalonIndex < sensorTopology.ayalonsList.Count; ayalonIndex++)
                 {
                     // Marks each line slot with its ayalon index, e.g. 2 ayalons of 4 lines give
                     // 0,0,0,0,1,1,1,1.
-                    Array.Copy(Enumerable.Repeat(aLndx, _numberOfSsiLinesPerAyalon).ToArray(), 0, _aySsiLinesMapping,
-                        numberOfAyalonPerInit, _numberOfSsiLinesPerAyalon);
-                    numberOfAyalonPerInit += _numberOfSsiLinesPerAyalon;
+                    Array.Copy(Enumerable.Repeat(ayalonIndex, _numberOfSsiLinesPerAyalon).ToArray(), 0, _aySsiLinesMapping,
+                        mappingOffset, _numberOfSsiLinesPerAyalon);
+                    mappingOffset += _numberOfSsiLinesPerAyalon;
                 }
 
-                byte entityIndx = 0;
+                byte respondingEntity = 0;
                 var dsioTestPayload = new DsioTestPayload();
                 // Sized to the whole redirection struct so the device can fill the mapping it
                 // reports.
@@ -75,7 +75,7 @@ namespace SLEET.DsioTool
                 // expected one.
                 dsioTestPayload.testType = 0x00;
 
-                res = SLEETWrapperNcpMessagesApi.SendDsioMappingTestCmd(ref device, ref dsioTestPayload, ref entityIndx, entityIndex);
+                res = SLEETWrapperNcpMessagesApi.SendDsioMappingTestCmd(ref device, ref dsioTestPayload, ref respondingEntity, entityIndex);
 
                 reportBuilder.AppendFormat("Dsio Mapping test Response,{0}\n",
                     string.Join(",", dsioTestPayload.sioReDir.ExpectedAsio));
@@ -101,8 +101,8 @@ namespace SLEET.DsioTool
                     dsioTestPayload.sioReDir.ExpectedAsio[i] = (byte)DSIO.NotConnected;
                 }
 
-                int nextByteToUpade = 0;
-                for (int aLndx = 0; aLndx < numberOfAnyailons; aLndx++)
+                int nextByteToUpdate = 0;
+                for (int ayalonIndex = 0; ayalonIndex < numberOfAyalons; ayalonIndex++)
                 {
                     // Each ayalon takes exactly MAX slots, so slot index is ayalon times MAX plus
                     // line; more ayalons than the buffer holds throws and ends as
@@ -110,16 +110,16 @@ namespace SLEET.DsioTool
                     for (int ssiLine = 0; ssiLine < MAX_NUMBER_OF_SSI_LINES_PER_AYALON; ssiLine++)
                     {
                         var entries = sensorTopology.dsioMapping.Where(x =>
-                            x.AyalonID == sensorTopology.ayalonsList[aLndx] && x.Asio == ssiLine).ToList();
+                            x.AyalonID == sensorTopology.ayalonsList[ayalonIndex] && x.Asio == ssiLine).ToList();
                         if (!entries.Any())
                         {
-                            nextByteToUpade += 1;
+                            nextByteToUpdate += 1;
                         }
                         else
                         {
                             // When several rows share an ayalon and line, only the first is used.
-                            dsioTestPayload.sioReDir.ExpectedAsio[nextByteToUpade] = (byte)entries[0].Dsio;
-                            nextByteToUpade += 1;
+                            dsioTestPayload.sioReDir.ExpectedAsio[nextByteToUpdate] = (byte)entries[0].Dsio;
+                            nextByteToUpdate += 1;
                         }
                     }
                 }
@@ -129,7 +129,7 @@ namespace SLEET.DsioTool
                 dsioTestPayload.firstBadSio = 0;
                 dsioTestPayload.numberOfBadSio = 0;
                 dsioTestPayload.testType = 0x01;
-                res = SLEETWrapperNcpMessagesApi.SendDsioMappingTestCmd(ref device, ref dsioTestPayload, ref entityIndx, entityIndex);
+                res = SLEETWrapperNcpMessagesApi.SendDsioMappingTestCmd(ref device, ref dsioTestPayload, ref respondingEntity, entityIndex);
                 reportBuilder.AppendFormat("Dsio Mapping Verification Test Response,{0}\n",
                     string.Join(",", dsioTestPayload.sioReDir.ExpectedAsio));
 

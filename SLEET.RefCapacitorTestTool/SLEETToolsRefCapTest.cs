@@ -206,20 +206,20 @@ namespace SLEET.RefCapacitorTestTool
                 readRefsBitMap = (byte)(SLEETWrapperNcpMessagesApi.EReadRefTypes.ErReferenceShortMV |
                     SLEETWrapperNcpMessagesApi.EReadRefTypes.ErReferenceResistor);
             }
-            foreach(var suyalonID in hwConfig.ayalonsList)
+            foreach(var ayalonID in hwConfig.ayalonsList)
             {
                 // A new array for each ayalon, because each one is stored by reference in the
                 // dictionary.
                 ushort[] values = new ushort[hwConfig.TotalAntennasPerAyalon];
 
                 status = SLEETWrapperNcpMessagesApi.SendReadReferenceValuesCmd(ref device, hwConfig.ayalonsTopology,
-                                          SLEETSensorTopology.AyalonMapping(suyalonID), channelIndex, ref values, out ayalonConfigBitMap,
+                                          SLEETSensorTopology.AyalonMapping(ayalonID), channelIndex, ref values, out ayalonConfigBitMap,
                                           mParams.EntityIndex, readRefsBitMap);
                 if (status != SLEETErrorCodes.ErrorNone)
                 {
                     break;
                 }
-                refValues[suyalonID] = values;
+                refValues[ayalonID] = values;
             }
             return status;
         }
@@ -251,7 +251,7 @@ namespace SLEET.RefCapacitorTestTool
             // Every topology antenna must have its AyalonID read and a PadNumber below
             // TotalAntennasPerAyalon. Otherwise the lookup throws, and that exception is not
             // caught in this method.
-            List<SensorData> rfSensors = sleetConfig.topology.Where(ant => ant.IsRefAntenna).
+            List<SensorData> refSensors = sleetConfig.topology.Where(ant => ant.IsRefAntenna).
                 Select(x => CreateSensorData(x, refShortMvRef[(int)x.AyalonID][x.PadNumber], refShortMvTest[(int)x.AyalonID][x.PadNumber])).ToList();
             List<SensorData> vSensors = sleetConfig.topology.Where(ant => !ant.IsRefAntenna && (ant.Direction == "V")).
                 Select(x => CreateSensorData(x, refShortMvRef[(int)x.AyalonID][x.PadNumber], refShortMvTest[(int)x.AyalonID][x.PadNumber])).ToList();
@@ -266,7 +266,7 @@ namespace SLEET.RefCapacitorTestTool
                 using (StreamWriter sw = new StreamWriter(mParams.OutFileName))
                 {
                     string header = "Reference antennas";
-                    WriteCSVFile(sw, header, rfSensors, true, ref isTestFailed, writeToConsole);
+                    WriteCSVFile(sw, header, refSensors, true, ref isTestFailed, writeToConsole);
                     header = "Vertical Antennas";
                     WriteCSVFile(sw, header, vSensors, false, ref isTestFailed, writeToConsole);
                     header = "Horizontal Antennas";
