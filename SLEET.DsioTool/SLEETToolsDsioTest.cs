@@ -23,7 +23,7 @@ namespace SLEET.DsioTool
         /// Reset per run from the topology; the loop that fills the expected mapping always walks
         /// MAX lines per ayalon instead.
         /// </summary>
-        private int _numberOfSsiLinesPerAyalon = 4;
+        private int _numberOfSsiLinesPerAyalon = MAX_NUMBER_OF_SSI_LINES_PER_AYALON;
         private const int MAX_NUMBER_OF_SSI_LINES_PER_AYALON = 4;
         int[] _aySsiLinesMapping;
 

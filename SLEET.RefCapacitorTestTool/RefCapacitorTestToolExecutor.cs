@@ -50,21 +50,20 @@ namespace SLEET.RefCapacitorTestTool
             // frequency feed straight into the capacitance formula.
             SLEETToolsRefCapTest.UserParams paramsForTest = new SLEETToolsRefCapTest.UserParams()
             {
-                OutFileName = this._options.OutFileName,
-                EntityIndex = this._options.EntityIndex,
-                SpecDownLimit = this._options.SpecDownLimit,
-                SpecUpLimit = this._options.SpecUpLimit,
-                TestResistorKohm = this._options.TestResistorKohm,
-                RefResistorKohm = this._options.DefaultResistorKohm,
-                FrequencyKhz = this._options.TestFrequency,
-                TopologyFileName = this._options.TopologyFileName,
-                RefAntSpecDownLimit = this._options.RefAntSpecDownLimit,
-                RefAntSpecUpLimit = this._options.RefAntSpecUpLimit,
+                OutFileName = _options.OutFileName,
+                EntityIndex = _options.EntityIndex,
+                SpecDownLimit = _options.SpecDownLimit,
+                SpecUpLimit = _options.SpecUpLimit,
+                TestResistorKohm = _options.TestResistorKohm,
+                RefResistorKohm = _options.DefaultResistorKohm,
+                FrequencyKhz = _options.TestFrequency,
+                TopologyFileName = _options.TopologyFileName,
+                RefAntSpecDownLimit = _options.RefAntSpecDownLimit,
+                RefAntSpecUpLimit = _options.RefAntSpecUpLimit,
             };
             SLEETToolsRefCapTest capacitorTest = new SLEETToolsRefCapTest(paramsForTest);
 
-            var commCapture = new CommunicationDump(ToolExecutorBase._telemetryClient
-            ) { TestName = TEST_NAME_REF_CAPS };
+            var commCapture = new CommunicationDump(_telemetryClient) { TestName = TEST_NAME_REF_CAPS };
             // The dump file name goes to ConnectDevice, so the capture has to be set up before
             // connecting.
             var dumpFileName = commCapture.SetDumpFileName();
@@ -89,7 +88,7 @@ namespace SLEET.RefCapacitorTestTool
                 catch (Exception ex)
                 {
                     status = SLEETErrorCodes.ErrorFatal;
-                    ToolExecutorBase._log.Fatal($"Exception thrown: {ex}");
+                    _log.Fatal($"Exception thrown: {ex}");
                     _telemetryClient.TrackException(ex);
                 }
             }
@@ -101,11 +100,11 @@ namespace SLEET.RefCapacitorTestTool
 
             if (status != SLEETErrorCodes.ErrorNone)
             {
-                ToolExecutorBase._log.Error("Capacitance test failed with error: " + status.ToString());
+                _log.Error("Capacitance test failed with error: " + status.ToString());
             }
             else
             {
-                ToolExecutorBase._log.Info("Capacitance test completed successfully ");
+                _log.Info("Capacitance test completed successfully ");
             }
 
             return (int)status;

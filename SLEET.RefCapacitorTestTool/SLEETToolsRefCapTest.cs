@@ -85,7 +85,7 @@ namespace SLEET.RefCapacitorTestTool
                 RefValue = (ushort)SLEETSensorTopology.ScaleValue(refVal),
                 TestValue = (ushort)SLEETSensorTopology.ScaleValue(testVal),
             };
-            data.CalculatedValue = CalcCapacitance(data.RefValue, data.TestValue); ;
+            data.CalculatedValue = CalcCapacitance(data.RefValue, data.TestValue);
             data.AntTopology = topology;
             return data;
         }
@@ -252,11 +252,11 @@ namespace SLEET.RefCapacitorTestTool
             // TotalAntennasPerAyalon. Otherwise the lookup throws, and that exception is not
             // caught in this method.
             List<SensorData> refSensors = sleetConfig.topology.Where(ant => ant.IsRefAntenna).
-                Select(x => CreateSensorData(x, refShortMvRef[(int)x.AyalonID][x.PadNumber], refShortMvTest[(int)x.AyalonID][x.PadNumber])).ToList();
+                Select(x => CreateSensorData(x, refShortMvRef[x.AyalonID][x.PadNumber], refShortMvTest[x.AyalonID][x.PadNumber])).ToList();
             List<SensorData> vSensors = sleetConfig.topology.Where(ant => !ant.IsRefAntenna && (ant.Direction == "V")).
-                Select(x => CreateSensorData(x, refShortMvRef[(int)x.AyalonID][x.PadNumber], refShortMvTest[(int)x.AyalonID][x.PadNumber])).ToList();
+                Select(x => CreateSensorData(x, refShortMvRef[x.AyalonID][x.PadNumber], refShortMvTest[x.AyalonID][x.PadNumber])).ToList();
             List<SensorData> hSensors = sleetConfig.topology.Where(ant => !ant.IsRefAntenna && (ant.Direction == "H")).
-                Select(x => CreateSensorData(x, refShortMvRef[(int)x.AyalonID][x.PadNumber], refShortMvTest[(int)x.AyalonID][x.PadNumber])).ToList();
+                Select(x => CreateSensorData(x, refShortMvRef[x.AyalonID][x.PadNumber], refShortMvTest[x.AyalonID][x.PadNumber])).ToList();
 
             bool isTestFailed = false;
             try
